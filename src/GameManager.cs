@@ -1,4 +1,4 @@
-using DeadShell.HubScene.AchievementsScreen; using DeadShell.HubScene.FriendsScene; using UnityEngine; using DeadShell.AttackScene; using System; using System.Collections; using System.Collections.Generic; using System.Text; using System.Linq; using DG.Tweening;
+using UnityEngine; using DeadShell.AttackScene; using System; using System.Collections; using System.Collections.Generic; using System.Text; using System.Linq; using DG.Tweening;
 using UnityEngine.SceneManagement;
 namespace DeadShell
 {
@@ -44,6 +44,8 @@ namespace DeadShell
             adsManager.OnRewardedVideoEnded -= OnRewardedVideoEnded;
             adsManager.OnRewardedVideoStart += OnRewardedVideoStart;
             adsManager.OnRewardedVideoEnded += OnRewardedVideoEnded;
+            screenManager.ScreenDeactivated -= OnScreenDeactivated;
+            screenManager.ScreenDeactivated += OnScreenDeactivated;
 
             PlayerPrefs.SetString("Game.version", BuildConfiguration.CurrentVersion);
             instance = this;
@@ -78,6 +80,7 @@ namespace DeadShell
         {
             adsManager.OnRewardedVideoStart -= OnRewardedVideoStart;
             adsManager.OnRewardedVideoEnded -= OnRewardedVideoEnded;
+            screenManager.ScreenDeactivated -= OnScreenDeactivated;
         }
         public static GameStartType startType;
 
@@ -161,7 +164,7 @@ namespace DeadShell
                 // resume callback itself.
                 DOVirtual.DelayedCall(1.0f, () =>
                 {
-                    Singleton<CloudSaver>.Instance.Load(ignoreOnGameQuit: false);
+                    Singleton<CloudSaver>.Instance.Load(forced: false);
                 });
             }
         }

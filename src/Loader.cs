@@ -5,7 +5,6 @@ using System.Linq;
 using DeadShell.Analytics;
 using DG.Tweening;
 using UnityEngine;
-using UnityEngine.Rendering;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -351,7 +350,7 @@ namespace DeadShell
         private IEnumerator WaitForCloudIntegrationStatus()
 		{
 			setLoadingStatus(Time.time + " Waiting cloud integration status " + PlayerProfile.accountName, "EEFF58");
-			if (Integration.cloudIntegrationStatus != Integration.CloudIntegrationStatus.undefined) {
+			if (Integration.cloudIntegrationStatus != Integration.CloudIntegrationStatus.unknown) {
 				Debug.Log ("Integration status changed " + Integration.cloudIntegrationStatus.ToString ());
                 // Clearing progress wipes the local keys and cloud data, then restarts Start with
                 // abortLoading set so the current chain stops.
