@@ -45,7 +45,7 @@ public static class Scenes
     /// The main scene, built when the loader activates it: the GameManager with its managers and
     /// fps label.
     /// </summary>
-    public static GameManager BuildMainScene()
+    private static void BuildMainScene()
     {
         MenuManager menuManager = Make("MenuManager", true).AddComponent<MenuManager>();
         AdsManager adsManager = Make("AdsManager", true).AddComponent<AdsManager>();
@@ -58,7 +58,6 @@ public static class Scenes
         Set(manager, "screenManager", screenManager);
         Set(manager, "fpsDebugLabel", fps);
         Activate();
-        return manager;
     }
 
     /// <summary>

@@ -100,7 +100,7 @@ public class GameManagerTests : GameTest
         Assert.Contains("string Timers.deathTimes = Trooper=", File.ReadAllText(Environment.GetEnvironmentVariable("PLAYER_PREFS")));
         Assert.Equal(1, Count("scheduled in 1.00:00:00: Your squad is waiting for orders, commander!"));
         Assert.Equal(1, Count("scheduled in 14.00:00:00: Come back and clear the station, commander!"));
-        Assert.Equal(4, Count("scheduled in ") - 2);
+        Assert.Equal(6, Count("scheduled in "));
         Assert.Equal(1, Count("scheduled in 01:59:59"));
         Assert.Equal(1, Count("scheduled in 00:08:20: All your mercenaries are back and ready to fight!"));
     }

@@ -34,6 +34,7 @@ public abstract class GameTest : IDisposable
     public void Dispose()
     {
         Console.SetOut(console);
+        Directory.Delete(cloud, true);
     }
 
     /// <summary>What a new run of the program starts without.</summary>

@@ -86,6 +86,14 @@ public class LoaderTests : GameTest
         Assert.Equal("Shotgun=1,Rifle=1", PlayerPrefs.GetString("GlobalInventory.weapons"));
         Assert.Equal("Shells=8,Light=30", PlayerPrefs.GetString("GlobalInventory.data1"));
         Assert.Equal("Trooper=1,Medic=1,Sniper=1", PlayerPrefs.GetString("Mercenaries.data"));
+
+        PlayerProgressManager.Instance.CurrentRaidId = 10;
+        NewProcess();
+        LoadUntilIntro();
+
+        Assert.Equal(10, PlayerProgressManager.Instance.CurrentScullId);
+        Assert.Equal("Shotgun=1,Rifle=1,Pistol=1", PlayerPrefs.GetString("GlobalInventory.weapons"));
+        Assert.Equal("Shells=8,Light=60", PlayerPrefs.GetString("GlobalInventory.data1"));
     }
 
     [Fact]
