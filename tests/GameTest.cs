@@ -20,7 +20,6 @@ public abstract class GameTest : IDisposable
 
     protected GameTest()
     {
-        Engine.Reset();
         Environment.SetEnvironmentVariable("PLAYER_PREFS", Path.Combine(cloud, "prefs.txt"));
         Environment.SetEnvironmentVariable("PLAY_GAMES_CLOUD", cloud);
         Environment.SetEnvironmentVariable("PLAY_GAMES_PLAYER", null);
