@@ -305,6 +305,7 @@ namespace DeadShell {
             var tokens = message.Split(new string[] { bigSeparator }, StringSplitOptions.None);
             List<KeyValuePair<string, string>> metaPrefs = new List<KeyValuePair<string, string>>();
             bool timestampFound = false;
+            DateTime loadedStamp = DateTime.MinValue;
 
             if (tokens.Length > 0) {
                 foreach (var token in tokens) {
@@ -350,10 +351,9 @@ namespace DeadShell {
                                 // rejected rather than applied again.
                                 if (cloudTimeStamp.Ticks > currentStamp.Ticks || currentStamp.Ticks == 0) {
                                     Debug.Log("PARSELOAD: все хорошо. можно продолжать");
-                                    // The local stamp is moved forward as soon as the timestamp
-                                    // passes, so the next Save will not be blocked by the clock
-                                    // check against an older value.
-                                    currentTimeStamp = cloudTimeStamp;
+                                    // The local stamp is moved forward only once the whole
+                                    // payload has passed, so a rejected payload leaves it as it is.
+                                    loadedStamp = cloudTimeStamp;
                                 } else {
                                     Debug.Log("PARSELOAD: загруженная версия старее той, что уже была отправлена из данной версии. Не применяем!");
                                     DSPopup.CreateSystem("Cloud Load Conflict", "Data timestamp conflict\ncloud time:\n" + cloudTimeStamp.ToLongDateString() + "\nless or equal than current:\n" + currentStamp.ToLongDateString(), false);
@@ -368,6 +368,7 @@ namespace DeadShell {
             // A payload without a timestamp is never applied, even if the other checks passed.
             if (!timestampFound)
                 return;
+            currentTimeStamp = loadedStamp;
 
             foreach (var pair in metaPrefs) {
                 this.insert(pair.Key, pair.Value);
@@ -446,6 +447,7 @@ namespace DeadShell {
 
             if(!Integration.CurrentId.Equals(PlayerProfile.accountId)) {
                 Debug.Log("Это сохранение принадлежит другому игроку. Не сохраняем");
+                return;
             }
 
             savingRightNow = true;

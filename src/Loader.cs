@@ -283,6 +283,9 @@ namespace DeadShell
 						addMoreTotalTime ();
 						yield return StartCoroutine (WaitForCloudIntegrationStatus ());
 						addProgress ();
+						if (abortLoading) {
+							yield break;
+						}
 						if (Integration.cloudEnabled) {
 							yield return StartCoroutine (WaitForCloudLoad ());
 						}
@@ -561,7 +564,7 @@ namespace DeadShell
                 {
 
                     // A skull id of -1 means no cards were given yet, so cards from 1 up to the
-                    // current group are given. Example: raid 5 gives ids 1 and 4.
+                    // current group are given. Example: raid 5 gives id 1.
                     if (PlayerProgressManager.Instance.CurrentScullId == -1)
                     {
                         LoadMapCards(1, toId - 3, false); //если идет впервые, загружаем все карты за прошедшие локации
@@ -571,7 +574,7 @@ namespace DeadShell
                     {
                         // After certain updates, cards are given again from 1 so players who
                         // upgraded get any cards added since.
-                        LoadMapCards(PlayerProfile.firstLaunchAfterUpdate || PlayerProfile.firstLaunchAfterUpdate10220 ? 1 : PlayerProgressManager.Instance.CurrentScullId, PlayerProgressManager.Instance.CurrentRaidId, false);
+                        LoadMapCards(PlayerProfile.firstLaunchAfterUpdate || PlayerProfile.firstLaunchAfterUpdate10220 ? 1 : PlayerProgressManager.Instance.CurrentScullId, toId - 3, false);
                     }
                 }
 				// Records how far cards were given, so the next launch starts from here.

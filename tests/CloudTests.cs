@@ -122,6 +122,7 @@ public class CloudTests : GameTest
         Assert.Equal(2, PlayerProgressManager.Instance.CurrentRaidId);
         Assert.Equal(50, Credits.Instance.Value);
         Assert.DoesNotContain("Heavy", PlayerPrefs.GetString("Mercenaries.data"));
+        Assert.Equal(1, PlayerProfile.LaunchCount);
     }
 
     [Theory]
@@ -139,6 +140,8 @@ public class CloudTests : GameTest
         Assert.Contains("[popup] Cloud save\nThis device holds the progress of <color=#fed004ff>Alice</color>.\nYou signed in as <color=#fed004ff>Bob</color>", log.ToString());
         Run(3f);
         Assert.Equal(Integration.CloudIntegrationStatus.unknown, Integration.cloudIntegrationStatus);
+        CloudSaver.Instance.Save();
+        Assert.Null(ReadCloud("p2", "DeadShellCloudSave.snapshot"));
         Scenes.Input(answer);
         RunUntil(() => IntroShown);
 

@@ -82,18 +82,18 @@ public class LoaderTests : GameTest
         LoadUntilIntro();
 
         Assert.Equal(4, PlayerProgressManager.Instance.CurrentScullId);
-        Assert.Equal("2=1,3=1", PlayerPrefs.GetString("Locations.data"));
-        Assert.Equal("Shotgun=1,Rifle=1", PlayerPrefs.GetString("GlobalInventory.weapons"));
-        Assert.Equal("Shells=8,Light=30", PlayerPrefs.GetString("GlobalInventory.data1"));
-        Assert.Equal("Trooper=1,Medic=1,Sniper=1", PlayerPrefs.GetString("Mercenaries.data"));
+        Assert.Equal("2=1", PlayerPrefs.GetString("Locations.data"));
+        Assert.Equal("Shells=8", PlayerPrefs.GetString("GlobalInventory.data1"));
 
         PlayerProgressManager.Instance.CurrentRaidId = 10;
         NewProcess();
         LoadUntilIntro();
 
         Assert.Equal(10, PlayerProgressManager.Instance.CurrentScullId);
+        Assert.Equal("2=1,3=1,4=1", PlayerPrefs.GetString("Locations.data"));
         Assert.Equal("Shotgun=1,Rifle=1,Pistol=1", PlayerPrefs.GetString("GlobalInventory.weapons"));
-        Assert.Equal("Shells=8,Light=60", PlayerPrefs.GetString("GlobalInventory.data1"));
+        Assert.Equal("Shells=8,Light=30", PlayerPrefs.GetString("GlobalInventory.data1"));
+        Assert.Equal("Trooper=1,Medic=1,Sniper=1", PlayerPrefs.GetString("Mercenaries.data"));
     }
 
     [Fact]
