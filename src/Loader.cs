@@ -296,8 +296,6 @@ namespace DeadShell
 
 	    private void addMoreTotalTime()
 	    {
-            // Assigns the bonus to itself, so it stays unchanged; only the divisor grows here.
-            additLoadingBonus = additLoadingBonus;
 			delimeter++;
 	    }
 
