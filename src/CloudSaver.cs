@@ -258,8 +258,6 @@ namespace DeadShell {
                     var loadedDataArray = snapshot.ReadFully();
                     string loadedString = System.Text.Encoding.Default.GetString(loadedDataArray);
 
-                    var progress = snapshot.GetMetadata().ProgressValue;
-
                     Debug.Log("Snapshot data: " + loadedString);
                     Debug.Log("Snapshot progress: " + snapshot.GetMetadata().ProgressValue);
                     Debug.Log("Snapshot played time: " + snapshot.GetMetadata().PlayedTime);
